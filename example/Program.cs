@@ -154,13 +154,13 @@ public static class Scenes
         return theme;
     }
 
-    /// <summary>A ring prefab, kept inactive: blank parts with their tags, and a trigger under them if it has a gap.</summary>
+    /// <summary>A ring prefab, kept inactive: blank parts with their tags and, if it has a gap, a trigger collider under them.</summary>
     static GameObject Ring(string name, bool gap, params string[] parts)
     {
         GameObject ring = Hidden(name);
         ring.AddComponent<PlatformBehavior>();
         if (gap)
-            ring.AddComponent<Collider>().isTrigger = true;
+            ring.AddComponent<Collider>();
         foreach (string tag in parts)
         {
             GameObject part = new GameObject(tag + " part") { tag = tag };

@@ -179,7 +179,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<(MonoBehaviour target, string method, float due)> invokes = new List<(MonoBehaviour, string, float)>();
         internal static int sceneToLoad = -1;
-        public static float time;
+        internal static float time;
 
         /// <summary>Builds the scene with this build index; the example hands it in.</summary>
         public static Action<int> sceneBuilder;
@@ -274,8 +274,6 @@ namespace UnityEngine
             this.b = b;
             this.a = a;
         }
-
-        public override string ToString() => $"RGBA({r:0.00}, {g:0.00}, {b:0.00}, {a:0.00})";
     }
 
     public static class Mathf
@@ -320,10 +318,7 @@ namespace UnityEngine
         public Vector3 velocity;
     }
 
-    public class Collider : Component
-    {
-        public bool isTrigger;
-    }
+    public class Collider : Component { }
 
     public class Collision
     {
