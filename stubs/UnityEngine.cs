@@ -184,9 +184,9 @@ namespace UnityEngine
         /// <summary>Builds the scene with this build index; the example hands it in.</summary>
         public static Action<int> sceneBuilder;
 
-        public static void Frame(float deltaTime = 1f / 60f)
+        public static void Frame()
         {
-            time += deltaTime;
+            time += 1f / 60f;
             foreach (MonoBehaviour behaviour in Behaviours().Where(b => !b.started))
             {
                 behaviour.started = true;
