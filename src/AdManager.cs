@@ -58,6 +58,7 @@ public class AdManager : MonoBehaviour
         else if (instance != this)
         {
             Destroy(gameObject);
+            return;
         }
         DontDestroyOnLoad(gameObject);
         consentUiObj.SetActive(false);
