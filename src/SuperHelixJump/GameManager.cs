@@ -205,7 +205,7 @@ namespace SuperHelixJump
                 if ( i < start[curLevel]/divFactor)
                 {
                     int rand = UnityEngine.Random.Range(0, startPlatforms.Count);
-                    plat = (GameObject)Instantiate(startPlatforms[rand], new Vector3(0f, curPosY, 0f), Quaternion.Euler(new Vector3(0f, curY, 0f)));
+                    plat = Instantiate(startPlatforms[rand], new Vector3(0f, curPosY, 0f), Quaternion.Euler(new Vector3(0f, curY, 0f)));
                     platforms.Add(plat);
 
                     // Random.Range(-5, 5) yields -5..4 and Mathf.Sign(0) is 1, so the turn is
@@ -218,7 +218,7 @@ namespace SuperHelixJump
                 else if (i < start[curLevel]/divFactor + easy[curLevel] /divFactor)
                 {
                     int rand = UnityEngine.Random.Range(0, easyPlatforms.Count);
-                    plat = (GameObject)Instantiate(easyPlatforms[rand], new Vector3(0f, curPosY, 0f), Quaternion.Euler(new Vector3(0f, curY, 0f)));
+                    plat = Instantiate(easyPlatforms[rand], new Vector3(0f, curPosY, 0f), Quaternion.Euler(new Vector3(0f, curY, 0f)));
 
                     platforms.Add(plat);
 
@@ -230,7 +230,7 @@ namespace SuperHelixJump
                     curY += Mathf.Sign(UnityEngine.Random.Range(-5, 5)) * UnityEngine.Random.Range(80, 120);
 
                     int rand = UnityEngine.Random.Range(0, mediumPlatforms.Count);
-                    plat = (GameObject)Instantiate(mediumPlatforms[rand], new Vector3(0f, curPosY, 0f), Quaternion.Euler(new Vector3(0f, curY, 0f)));
+                    plat = Instantiate(mediumPlatforms[rand], new Vector3(0f, curPosY, 0f), Quaternion.Euler(new Vector3(0f, curY, 0f)));
                     platforms.Add(plat);
                     curPosY += -17.5f;
                 }
@@ -239,7 +239,7 @@ namespace SuperHelixJump
                     curY += Mathf.Sign(UnityEngine.Random.Range(-5, 5)) * UnityEngine.Random.Range(90, 180);
 
                     int rand = UnityEngine.Random.Range(0, hardPlatforms.Count);
-                    plat = (GameObject)Instantiate(hardPlatforms[rand], new Vector3(0f, curPosY, 0f), Quaternion.Euler(new Vector3(0f, curY, 0f)));
+                    plat = Instantiate(hardPlatforms[rand], new Vector3(0f, curPosY, 0f), Quaternion.Euler(new Vector3(0f, curY, 0f)));
                     platforms.Add(plat);
                     curPosY += -18f;
                 }
@@ -247,7 +247,7 @@ namespace SuperHelixJump
                 {
                     // The finish platform does not move curPosY down, so the tower ends at its
                     // height.
-                    plat = (GameObject)Instantiate(finishPlatform, new Vector3(0f, curPosY, 0f), Quaternion.Euler(new Vector3(0f, curY, 0f)));
+                    plat = Instantiate(finishPlatform, new Vector3(0f, curPosY, 0f), Quaternion.Euler(new Vector3(0f, curY, 0f)));
                     curY += Mathf.Sign(UnityEngine.Random.Range(-5, 5)) * UnityEngine.Random.Range(90, 180);
                     platforms.Add(plat);
                 }
@@ -318,7 +318,7 @@ namespace SuperHelixJump
             canRevive = false;
             // Requires 1 ≤ scaleCounter < platforms.Count. The new ring sits 15 above the current
             // one, is inserted one index back, and the ball is placed 5 above it.
-            GameObject plat = (GameObject)Instantiate(firstPlatform, new Vector3(0f, platforms[scaleCounter].gameObject.transform.position.y + 15f, 0f), Quaternion.Euler(new Vector3(0f, -45f, 0f)));
+            GameObject plat = Instantiate(firstPlatform, new Vector3(0f, platforms[scaleCounter].gameObject.transform.position.y + 15f, 0f), Quaternion.Euler(new Vector3(0f, -45f, 0f)));
             scaleCounter--;
             platforms.Insert(scaleCounter, plat);
             plat.transform.parent = helixRoot.transform;
