@@ -202,7 +202,7 @@ public class AdManager : MonoBehaviour
     {
 
         // Called when an ad request has successfully loaded.
-        bannerAd.OnAdLoaded -= HandleOnBannerAdLoaded; ;
+        bannerAd.OnAdLoaded -= HandleOnBannerAdLoaded;
         // Called when an ad request failed to load.
         bannerAd.OnAdFailedToLoad -= HandleOnBannerAdFailedToLoad;
         // Called when an ad is clicked.
