@@ -156,8 +156,8 @@ namespace SuperHelixJump
                 // Above level 10 the last two digits choose the theme: level 123 gives 23, 105
                 // gives 5 and 100 gives 0. Levels 1–10 use the level itself.
                 string _level = level.ToString();
-                string t = _level.Substring(_level.Length - 2);
-                int.TryParse(t, out colorsToPic);
+                string lastTwoDigits = _level.Substring(_level.Length - 2);
+                int.TryParse(lastTwoDigits, out colorsToPic);
             }
             else
             {
@@ -180,10 +180,10 @@ namespace SuperHelixJump
 
         void CreateHelixTower()
         {
-            float curY = -20f; //-20
+            float curY = -20f;
             float curPosY = 0f;
 
-            int divFactor = 1; // 1
+            int divFactor = 1;
 
             int curLevel = Mathf.Min(level, start.Count - 1);
 
