@@ -180,7 +180,7 @@ namespace SuperHelixJump
 
         void CreateHelixTower()
         {
-            float curY = -20f;
+            float curAngleY = -20f;
             float curPosY = 0f;
 
             int divFactor = 1;
@@ -205,41 +205,41 @@ namespace SuperHelixJump
                 if ( i < start[curLevel]/divFactor)
                 {
                     int rand = UnityEngine.Random.Range(0, startPlatforms.Count);
-                    plat = Instantiate(startPlatforms[rand], new Vector3(0f, curPosY, 0f), Quaternion.Euler(new Vector3(0f, curY, 0f)));
+                    plat = Instantiate(startPlatforms[rand], new Vector3(0f, curPosY, 0f), Quaternion.Euler(new Vector3(0f, curAngleY, 0f)));
                     platforms.Add(plat);
 
                     // Random.Range(-5, 5) yields -5..4 and Mathf.Sign(0) is 1, so the turn is
                     // positive 6 times in 10. Start and easy rings take the previous angle and
                     // then turn; medium and hard turn first.
-                    curY += Mathf.Sign(UnityEngine.Random.Range(-5,5)) * UnityEngine.Random.Range(20, 60);
+                    curAngleY += Mathf.Sign(UnityEngine.Random.Range(-5,5)) * UnityEngine.Random.Range(20, 60);
                     curPosY += -15f;
 
                 }
                 else if (i < start[curLevel]/divFactor + easy[curLevel] /divFactor)
                 {
                     int rand = UnityEngine.Random.Range(0, easyPlatforms.Count);
-                    plat = Instantiate(easyPlatforms[rand], new Vector3(0f, curPosY, 0f), Quaternion.Euler(new Vector3(0f, curY, 0f)));
+                    plat = Instantiate(easyPlatforms[rand], new Vector3(0f, curPosY, 0f), Quaternion.Euler(new Vector3(0f, curAngleY, 0f)));
 
                     platforms.Add(plat);
 
-                    curY += Mathf.Sign(UnityEngine.Random.Range(-5, 5)) * UnityEngine.Random.Range(60, 80);
+                    curAngleY += Mathf.Sign(UnityEngine.Random.Range(-5, 5)) * UnityEngine.Random.Range(60, 80);
                     curPosY += -15f;
                 }
                 else if (i < start[curLevel]/divFactor + easy[curLevel] /divFactor + medium[curLevel] /divFactor )
                 {
-                    curY += Mathf.Sign(UnityEngine.Random.Range(-5, 5)) * UnityEngine.Random.Range(80, 120);
+                    curAngleY += Mathf.Sign(UnityEngine.Random.Range(-5, 5)) * UnityEngine.Random.Range(80, 120);
 
                     int rand = UnityEngine.Random.Range(0, mediumPlatforms.Count);
-                    plat = Instantiate(mediumPlatforms[rand], new Vector3(0f, curPosY, 0f), Quaternion.Euler(new Vector3(0f, curY, 0f)));
+                    plat = Instantiate(mediumPlatforms[rand], new Vector3(0f, curPosY, 0f), Quaternion.Euler(new Vector3(0f, curAngleY, 0f)));
                     platforms.Add(plat);
                     curPosY += -17.5f;
                 }
                 else if (i < start[curLevel]/divFactor + easy[curLevel] /divFactor+ medium[curLevel] / divFactor + hard[curLevel] / divFactor)
                 {
-                    curY += Mathf.Sign(UnityEngine.Random.Range(-5, 5)) * UnityEngine.Random.Range(90, 180);
+                    curAngleY += Mathf.Sign(UnityEngine.Random.Range(-5, 5)) * UnityEngine.Random.Range(90, 180);
 
                     int rand = UnityEngine.Random.Range(0, hardPlatforms.Count);
-                    plat = Instantiate(hardPlatforms[rand], new Vector3(0f, curPosY, 0f), Quaternion.Euler(new Vector3(0f, curY, 0f)));
+                    plat = Instantiate(hardPlatforms[rand], new Vector3(0f, curPosY, 0f), Quaternion.Euler(new Vector3(0f, curAngleY, 0f)));
                     platforms.Add(plat);
                     curPosY += -18f;
                 }
@@ -247,8 +247,8 @@ namespace SuperHelixJump
                 {
                     // The finish platform does not move curPosY down, so the tower ends at its
                     // height.
-                    plat = Instantiate(finishPlatform, new Vector3(0f, curPosY, 0f), Quaternion.Euler(new Vector3(0f, curY, 0f)));
-                    curY += Mathf.Sign(UnityEngine.Random.Range(-5, 5)) * UnityEngine.Random.Range(90, 180);
+                    plat = Instantiate(finishPlatform, new Vector3(0f, curPosY, 0f), Quaternion.Euler(new Vector3(0f, curAngleY, 0f)));
+                    curAngleY += Mathf.Sign(UnityEngine.Random.Range(-5, 5)) * UnityEngine.Random.Range(90, 180);
                     platforms.Add(plat);
                 }
                 plat.transform.parent = helixRoot.transform;
