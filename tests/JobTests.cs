@@ -10,7 +10,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>The jobs of shared/JOBS.md, played through the example's scenes. Each test is a fresh install.</summary>
+/// <summary>The game's jobs, played through the example's scenes. Each test is a fresh install.</summary>
 public class JobTests : IDisposable
 {
     readonly StringWriter output = new StringWriter();
@@ -58,7 +58,7 @@ public class JobTests : IDisposable
     static UiManager Ui => UiManager.instance;
 
     [Fact]
-    public void J1_ConsentIsAskedOnceThenAdsStartAndTheGameLoads4SecondsLater()
+    public void ConsentIsAskedOnceThenAdsStartAndTheGameLoads4SecondsLater()
     {
         Scenes.Launch();
         Assert.True(AdManager.instance.consentUiObj.activeSelf);
@@ -83,7 +83,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void J2_NonPersonalisedBannerAsksNpaIsShownOnLoadAndIsDestroyed()
+    public void NonPersonalisedBannerAsksNpaIsShownOnLoadAndIsDestroyed()
     {
         Scenes.Launch();
         Scenes.Do("random");
@@ -124,7 +124,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void J3_InterstitialReportsItsCloseAndReloads()
+    public void InterstitialReportsItsCloseAndReloads()
     {
         Launch();
         Said();
@@ -135,7 +135,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void J4_ReviveOncePerRunAfterTheRewardedVideo()
+    public void ReviveOncePerRunAfterTheRewardedVideo()
     {
         Launch();
         Do("play", "pass", "pass", "fail");
@@ -157,7 +157,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void J5_PrivacyPolicyOpensItsUrl()
+    public void PrivacyPolicyOpensItsUrl()
     {
         Scenes.Launch();
         Scenes.Do("privacy");
@@ -165,7 +165,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void J6_PremiumGetsNoBannerNorInterstitialButStillTheVideo()
+    public void PremiumGetsNoBannerNorInterstitialButStillTheVideo()
     {
         PlayerPrefs.SetInt("premium", 1);
         PlayerPrefs.SetInt("restartCounter", 2);
@@ -179,7 +179,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void J7_LevelStartReadsTheSavedGameBuildsTheTowerAndColoursIt()
+    public void LevelStartReadsTheSavedGameBuildsTheTowerAndColoursIt()
     {
         PlayerPrefs.SetInt("level", 12);
         PlayerPrefs.SetInt("highscore", 50);
@@ -218,7 +218,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void J8_PlayStartsTheRunAndTheCameraFollowsTheBallDownOnlyWhileRunning()
+    public void PlayStartsTheRunAndTheCameraFollowsTheBallDownOnlyWhileRunning()
     {
         Launch();
         Transform ball = PlayerController.instance.transform;
@@ -235,7 +235,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void J9_BounceOnAPlainPartPlaysTheSoundAndResetsTheCombo()
+    public void BounceOnAPlainPartPlaysTheSoundAndResetsTheCombo()
     {
         Launch();
         Do("play", "pass");
@@ -247,7 +247,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void J10_EachRingFallenThroughScoresComboPlusOneTimesLevel()
+    public void EachRingFallenThroughScoresComboPlusOneTimesLevel()
     {
         PlayerPrefs.SetInt("level", 3);
         Launch();
@@ -260,7 +260,7 @@ public class JobTests : IDisposable
     [Theory]
     [InlineData(0, 3)]
     [InlineData(100, 100)]
-    public void J11_FailEndsTheRunAndKeepsTheHighscoreOnlyWhenBeaten(int storedHighscore, int highscore)
+    public void FailEndsTheRunAndKeepsTheHighscoreOnlyWhenBeaten(int storedHighscore, int highscore)
     {
         PlayerPrefs.SetInt("highscore", storedHighscore);
         PlayerPrefs.SetInt("levelPassed", 1);
@@ -276,7 +276,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void J12_J13_FinishSavesTheNextLevelAndNextLoadsIt_The5thStageShowsAnInterstitialFirst()
+    public void FinishSavesTheNextLevelAndNextLoadsIt_The5thStageShowsAnInterstitialFirst()
     {
         PlayerPrefs.SetInt("stageCounter", 4);
         Launch();
@@ -297,7 +297,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void J13_RestartLoadsAtOnceAndEveryThirdRestartAfterAnInterstitial()
+    public void RestartLoadsAtOnceAndEveryThirdRestartAfterAnInterstitial()
     {
         PlayerPrefs.SetInt("restartCounter", 1);
         Launch();
@@ -313,7 +313,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void J14_SignsInAtStartAndUploadsToItsLeaderboard()
+    public void SignsInAtStartAndUploadsToItsLeaderboard()
     {
         Assert.False(Social.localUser.authenticated);
         Scenes.Launch();
